@@ -1,0 +1,4 @@
+namespace EvreNia.ApplicationStartup.Common;
+public class Program
+{
+}
