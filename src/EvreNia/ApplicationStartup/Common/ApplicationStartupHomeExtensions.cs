@@ -22,7 +22,7 @@ public static class ApplicationStartupHomeExtensions
 				{ "Url", "/" },
 				{ "Description", "Az alkalmazás indítása folyamatban, kérem próbálja újra később" },
 			};
-			string result = await RazorTemplateEngine.RenderAsync("~/ApplicationStartup/Views/ApplicationStartupHome/AppInitializationInProgress.cshtml", null, viewData);
+			string result = await RazorTemplateEngine.RenderAsync("~/Views/ApplicationStartupHome/appinitializationinprogress.cshtml", null, viewData);
 			await context.Response.WriteAsync(result);
 		});
 	}

@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -263,6 +264,21 @@ public sealed class ApplicationStartupWebApplicationBuilder<TWebApplicationProgr
 		services.AddSingleton<IConnectionStringParametersProvider>((serviceProvider) =>
 		{
 			return new ConnectionStringParametersProvider(connectionStringParameters);
+		});
+
+		// A titoktár az alapértelmezett kapcsolat szolgáltatóján, a jelszót az IConnectionStringBuilder teszi bele
+		services.AddDbContextFactory<SecretOwnerDbContext>((serviceProvider, options) =>
+		{
+			string connectionString = serviceProvider.GetRequiredService<IConnectionStringBuilder>().Build(connectionStringParameters);
+			string migrationsAssembly = SecretOwnerDbContext.AssemblyNames[connectionStringParameters.Provider];
+			if (connectionStringParameters.Provider == EfCoreProvider.Npgsql)
+			{
+				options.UseNpgsql(connectionString, npgsqlOptions => npgsqlOptions.MigrationsAssembly(migrationsAssembly));
+			}
+			else
+			{
+				options.UseSqlServer(connectionString, sqlServerOptions => sqlServerOptions.MigrationsAssembly(migrationsAssembly));
+			}
 		});
 
 		services.AddApplicationFrameworkDataProtection(configuration, environment.IsDevelopment());

@@ -1,6 +1,6 @@
+using EvreNia.ApplicationStartup.Common.Services;
 using EvreNia.ApplicationStartup.Common.Services.Models;
 using EvreNia.Core.ApplicationService.Auth;
-using EvreNia.Core.Functional;
 using EvreNia.Ldap.Services;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -1,4 +1,5 @@
 using EvreNia.Ldap.Services;
+using EvreNia.ApplicationStartup.Common.Services;
 using EvreNia.ApplicationStartup.Common.Services.Models;
 using EvreNia.Core.ApplicationError.Exceptions.ApplicationStartup;
 using EvreNia.Core.ApplicationService.Auth;

@@ -3,7 +3,6 @@ using EvreNia.ApplicationStartup.Common.Services;
 using EvreNia.ApplicationStartup.Common.Services.Models;
 using EvreNia.Core.ApplicationError.Exceptions.ApplicationStartup;
 using EvreNia.Core.ApplicationService.Auth;
-using EvreNia.Core.Functional;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

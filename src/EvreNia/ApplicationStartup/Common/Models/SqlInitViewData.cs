@@ -3,16 +3,16 @@ using System.Collections.Generic;
 
 namespace EvreNia.ApplicationStartup.Common.Models
 {
-    public class SqlInitViewModel
+    public class SqlInitViewData
     {
         public string? Title { get; set; }
         public string? Action { get; set; }
         public string? Description { get; set; } 
 
-        public List<SqlInitViewModelUser>? Users { get; set; }
+        public List<SqlInitViewDataUser>? Users { get; set; }
     }
 
-    public class SqlInitViewModelUser
+    public class SqlInitViewDataUser
     {
         public string? UserType { get; set; } 
         public string? UserName { get; set; }

@@ -1,0 +1,5 @@
+namespace EvreNia.Core.Abstractions;
+
+public interface IFileSystemRepository
+{
+}

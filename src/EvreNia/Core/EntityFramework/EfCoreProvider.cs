@@ -1,0 +1,7 @@
+namespace EvreNia.Core.EntityFramework;
+
+public enum EfCoreProvider
+{
+	Npgsql,
+	SqlServer
+}

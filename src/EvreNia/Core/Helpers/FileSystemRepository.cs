@@ -1,0 +1,7 @@
+using EvreNia.Core.Abstractions;
+
+namespace EvreNia.Core.Helpers;
+
+public class FileSystemRepository : IFileSystemRepository
+{
+}

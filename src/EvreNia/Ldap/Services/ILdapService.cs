@@ -1,0 +1,5 @@
+namespace EvreNia.Ldap.Services;
+
+public interface ILdapService
+{
+}
