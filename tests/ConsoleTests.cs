@@ -13,14 +13,14 @@ public class ConsoleTests
 		passwordService.SetSecretOwnerPassword("owner-password");
 		passwordService.CreateApplicationSecret("general");
 		using ProgramProcess program = new("console");
-		await program.WaitForOutput((string)new Services.ResourceService().GetStaticResource("IdentitySecretCA_SecretAdminPassword_Title"));
+		await program.WaitForOutput(TestProgram.Text("IdentitySecretCA_SecretAdminPassword_Title"));
 
 		Assert.Contains(TestProgram.Html("Alkalmazás beállítás folyamatban"), await program.Client.GetStringAsync("/"));
 		Assert.Equal("/?ret=%2Fx", (await program.Client.GetAsync("/x")).Headers.Location!.OriginalString);
 
 		program.Input.WriteLine("wrong-password");
 		program.Input.Flush();
-		await program.WaitForOutput((string)new Services.ResourceService().GetStaticResource("HibasSecretOwnerPasswordDetailed"));
+		await program.WaitForOutput(TestProgram.Text("HibasSecretOwnerPasswordDetailed"));
 		program.Input.WriteLine("owner-password");
 		program.Input.Flush();
 		Assert.Equal(0, program.ExitCode());

@@ -16,7 +16,7 @@ public class OwnerPasswordTests
 	{
 		using ProgramProcess program = await new ProgramProcess().Started();
 
-		Assert.Contains(TestProgram.Html("IdentitySecretCA_SecretAdminPassword_Title"), await program.Client.GetStringAsync("/"));
+		Assert.Contains(TestProgram.Html(TestProgram.Text("IdentitySecretCA_SecretAdminPassword_Title")), await program.Client.GetStringAsync("/"));
 
 		HttpResponseMessage accepted = await program.PostForm("/ApplicationStartup/AskPassword", ("AppStartUserName", "owner"), ("AppStartPassword", "owner-password"));
 		Assert.Equal(HttpStatusCode.Redirect, accepted.StatusCode);
@@ -26,7 +26,7 @@ public class OwnerPasswordTests
 
 		HttpResponseMessage refused = await program.PostForm("/", ("AppStartUserName", "owner"), ("AppStartPassword", "another"));
 		Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
-		Assert.Contains(TestProgram.Html("HibasSecretOwnerPasswordDetailed"), await refused.Content.ReadAsStringAsync());
+		Assert.Contains(TestProgram.Html(TestProgram.Text("HibasSecretOwnerPasswordDetailed")), await refused.Content.ReadAsStringAsync());
 
 		HttpResponseMessage unknown = await program.Client.GetAsync("/nosuch?x=1");
 		Assert.Equal("/?ret=%2Fnosuch%3Fx%3D1", unknown.Headers.Location!.OriginalString);

@@ -37,7 +37,7 @@ public class SqlStepsTests
 		var sqlUser = new { SqlAppStartUserName = "sql-credential", SqlAppStartPassword = "sql-password" };
 
 		HttpResponseMessage refused = await program.Client.PostAsJsonAsync("/ApplicationStartup/SqlUser", sqlUser);
-		Assert.Contains(TestProgram.Html("HibasSecretSqlUserPasswordDetailed"), await refused.Content.ReadAsStringAsync());
+		Assert.Contains(TestProgram.Html(TestProgram.Text("HibasSecretSqlUserPasswordDetailed")), await refused.Content.ReadAsStringAsync());
 		Assert.Null(TestProgram.Secret("sqlAdmin"));
 
 		Assert.Equal(HttpStatusCode.Redirect, (await program.PostForm("/", ("AppStartUserName", "owner"), ("AppStartPassword", "owner-password"))).StatusCode);
@@ -84,7 +84,7 @@ public class SqlStepsTests
 
 		string page = await program.Client.GetStringAsync("/ApplicationStartup");
 
-		Assert.Contains(TestProgram.Html("ApplicationStartUpInitialization_Title"), page);
+		Assert.Contains(TestProgram.Html(TestProgram.Text("ApplicationStartUpInitialization_Title")), page);
 	}
 
 	[Fact]

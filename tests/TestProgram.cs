@@ -78,10 +78,12 @@ public static class TestProgram
 
 	public static bool Verifies(string? hash, string password) => hash != null && new PasswordHasher<string>().VerifyHashedPassword("", hash, password) != PasswordVerificationResult.Failed;
 
+	public static string Text(string resourceKey) => (string)new ResourceService().GetStaticResource(resourceKey);
+
 	/// <summary>
-	/// A resource text as the pages show it.
+	/// A text as the pages show it.
 	/// </summary>
-	public static string Html(string resourceKey) => HtmlEncoder.Default.Encode((string)new ResourceService().GetStaticResource(resourceKey));
+	public static string Html(string text) => HtmlEncoder.Default.Encode(text);
 }
 
 /// <summary>
