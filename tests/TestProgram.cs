@@ -1,5 +1,4 @@
 using EvreNia.ApplicationStartup.Common.Services;
-using EvreNia.Core.Database;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;

@@ -28,6 +28,23 @@ public class SecretOwnerDbContext : DbContext, ISecretOwnerDbContext
 	public DbSet<SecretOwnerSecret> Secrets { get; set; }
 
 	/// <summary>
+	/// Stores the secret under its name, in place of an earlier one.
+	/// </summary>
+	public void SaveSecret(string name, string value)
+	{
+		SecretOwnerSecret? secret = Secrets.Find(name);
+		if (secret == null)
+		{
+			Secrets.Add(new SecretOwnerSecret { Name = name, Value = value });
+		}
+		else
+		{
+			secret.Value = value;
+		}
+		SaveChanges();
+	}
+
+	/// <summary>
 	/// The base call runs first, so the secret configuration is applied last and overrides any
 	/// earlier conventions for that entity.
 	/// </summary>

@@ -1,5 +1,4 @@
 using EvreNia.ApplicationStartup.Common;
-using EvreNia.Core.Entities;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 
@@ -37,16 +36,6 @@ public class SuperAdminInitializerService : ISuperAdminInitializerService
 	{
 		await using SecretOwnerDbContext db = await _dbContextFactory.CreateDbContextAsync();
 		await db.Database.EnsureCreatedAsync();
-		string hash = new PasswordHasher<string>().HashPassword(SecretName, password);
-		SecretOwnerSecret? secret = await db.Secrets.FindAsync(SecretName);
-		if (secret == null)
-		{
-			db.Secrets.Add(new SecretOwnerSecret { Name = SecretName, Value = hash });
-		}
-		else
-		{
-			secret.Value = hash;
-		}
-		await db.SaveChangesAsync();
+		db.SaveSecret(SecretName, new PasswordHasher<string>().HashPassword(SecretName, password));
 	}
 }

@@ -50,7 +50,7 @@ public class PasswordService : IPasswordService
 
 	public void SetSecretSqlUserPassword(string credentialName, string password)
 	{
-		UseStore(db => Save(db, credentialName, _protector.Protect(password)));
+		UseStore(db => db.SaveSecret(credentialName, _protector.Protect(password)));
 		_sqlUserCredentialName = credentialName;
 	}
 
@@ -68,13 +68,13 @@ public class PasswordService : IPasswordService
 		{
 			if (secretName != OwnerSecretName)
 			{
-				Save(db, secretName, _sqlUserCredentialName!);
+				db.SaveSecret(secretName, _sqlUserCredentialName!);
 				return;
 			}
 			SecretOwnerSecret? owner = db.Secrets.Find(OwnerSecretName);
 			if (owner == null)
 			{
-				Save(db, OwnerSecretName, _passwordHasher.HashPassword(OwnerSecretName, _ownerPassword!));
+				db.SaveSecret(OwnerSecretName, _passwordHasher.HashPassword(OwnerSecretName, _ownerPassword!));
 			}
 			else if (_passwordHasher.VerifyHashedPassword(OwnerSecretName, owner.Value, _ownerPassword!) == PasswordVerificationResult.Failed)
 			{
@@ -115,19 +115,5 @@ public class PasswordService : IPasswordService
 		{
 			throw new OwnerAppNotStartedException(ex);
 		}
-	}
-
-	private static void Save(SecretOwnerDbContext db, string name, string value)
-	{
-		SecretOwnerSecret? secret = db.Secrets.Find(name);
-		if (secret == null)
-		{
-			db.Secrets.Add(new SecretOwnerSecret { Name = name, Value = value });
-		}
-		else
-		{
-			secret.Value = value;
-		}
-		db.SaveChanges();
 	}
 }
