@@ -36,6 +36,23 @@ public class OwnerPasswordTests
 	}
 
 	[Fact]
+	public async Task WebPage_BehindATlsProxyAndWithoutASessionCookieName_ServesTheOwnerPage()
+	{
+		string hostedSettings = Path.Combine(AppContext.BaseDirectory, "appsettings.hosted.json");
+		File.WriteAllText(hostedSettings, """{ "SetForwardedScheme": "true", "HTTPS_PORT": "443", "ApplicationStartup": { "SessionCookieName": null } }""");
+		try
+		{
+			using ProgramProcess program = await new ProgramProcess().Started();
+
+			Assert.Equal(HttpStatusCode.OK, (await program.Client.GetAsync("/")).StatusCode);
+		}
+		finally
+		{
+			File.Delete(hostedSettings);
+		}
+	}
+
+	[Fact]
 	public void UnreachableStore_IsReportedAsNotStarted()
 	{
 		using var app = TestProgram.Build(settings: (TestProgram.ConnectionStringKey, "Host=127.0.0.1;Port=1;Database=evrenia_test;Username=evrenia"));

@@ -100,8 +100,6 @@ public sealed class ApplicationStartupWebApplicationBuilder<TWebApplicationProgr
 			app.UseHsts();
 		}
 
-		app.UseHttpsRedirection();
-
 		// Only the exact values true or false parse; a missing or other value leaves the scheme as
 		// received. Forcing https affects only middleware that runs after this point.
 		if (bool.TryParse(app.Configuration["SetForwardedScheme"], out bool useHttpsScheme) && useHttpsScheme)
@@ -112,6 +110,8 @@ public sealed class ApplicationStartupWebApplicationBuilder<TWebApplicationProgr
 				await next();
 			});
 		}
+
+		app.UseHttpsRedirection();
 
 		app.UseStaticFiles();
 
@@ -192,9 +192,9 @@ public sealed class ApplicationStartupWebApplicationBuilder<TWebApplicationProgr
 				services.AddSingleton<IDistributedCache>((serviceProvider) => distributedCache);
 				services.AddSession(options =>
 				{
-					// If the configuration key is missing the name is null, and the session
-					// middleware then keeps its default cookie name.
-					options.Cookie.Name = configuration.GetValue<string>("ApplicationStartup:SessionCookieName");
+					// If the configuration key is missing, the session middleware keeps its default
+					// cookie name.
+					options.Cookie.Name = configuration.GetValue<string>("ApplicationStartup:SessionCookieName") ?? options.Cookie.Name;
 					// A session is dropped after five idle minutes, so a password form left open
 					// longer than that loses its session state.
 					options.IdleTimeout = TimeSpan.FromMinutes(5);
