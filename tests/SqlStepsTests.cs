@@ -37,7 +37,9 @@ public class SqlStepsTests
 		var sqlUser = new { SqlAppStartUserName = "sql-credential", SqlAppStartPassword = "sql-password" };
 
 		HttpResponseMessage refused = await program.Client.PostAsJsonAsync("/ApplicationStartup/SqlUser", sqlUser);
-		Assert.Contains(TestProgram.Html(TestProgram.Text("HibasSecretSqlUserPasswordDetailed")), await refused.Content.ReadAsStringAsync());
+		string refusedPage = await refused.Content.ReadAsStringAsync();
+		Assert.Contains(TestProgram.Html(TestProgram.Text("HibasSecretSqlUserPasswordDetailed")), refusedPage);
+		Assert.Contains("action=\"/ApplicationStartup/AskSqlUserPassword\"", refusedPage);
 		Assert.Null(TestProgram.Secret("sqlAdmin"));
 
 		Assert.Equal(HttpStatusCode.Redirect, (await program.PostForm("/", ("AppStartUserName", "owner"), ("AppStartPassword", "owner-password"))).StatusCode);
@@ -68,11 +70,15 @@ public class SqlStepsTests
 		using ProgramProcess program = await new ProgramProcess().Started();
 
 		HttpResponseMessage missing = await program.PostForm("/SqlSecretOwnerLogin/SqlInit", ("password_admin", "admin-password"), ("password_secret", " "));
-		Assert.Contains("name=\"password_secret\"", await missing.Content.ReadAsStringAsync());
+		string missingPage = await missing.Content.ReadAsStringAsync();
+		Assert.Contains("name=\"password_secret\"", missingPage);
+		Assert.Contains(TestProgram.Html(TestProgram.Text("IdentitySecretCA_SqlAuthentication_MissingPassword")), missingPage);
 
 		HttpResponseMessage noServer = await program.PostForm("/SqlSecretOwnerLogin/SqlInit", ("password_admin", "admin-password"), ("password_secret", "secret-password"));
 		Assert.Equal(HttpStatusCode.OK, noServer.StatusCode);
-		Assert.Contains("name=\"password_secret\"", await noServer.Content.ReadAsStringAsync());
+		string noServerPage = await noServer.Content.ReadAsStringAsync();
+		Assert.Contains("name=\"password_secret\"", noServerPage);
+		Assert.Contains(TestProgram.Html("Impossible to connect Server: localhost,1433 with user: evrenia_secret"), noServerPage);
 		Assert.Contains("Both passwords are ok", program.Output);
 		Assert.Null(TestProgram.Secret("evrenia_admin_credential"));
 	}

@@ -59,8 +59,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 			catch (CredentialAdminSecretSetFailedException)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("HibasSecretSqlUserPasswordDetailed");
-				// A failure here shows the owner-password page, not the SQL-user page.
-				return base.AskPasswordInit(errorMessage);
+				return base.AskSqlUserPasswordInit(errorMessage);
 			}
 			catch (OwnerAppNotStartedException ex)
 			{

@@ -117,7 +117,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				string errorMessage = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlAuthentication_MissingPassword");
 				this.AppLogger.LogInformation($"{errorMessage}");
 				errors.Add(errorMessage);
-				// The page is rebuilt from scratch, so the collected errors are not shown.
+				ViewData["Errors"] = errors.ToArray();
 				return AskSqlPasswords();
 			}
 			this.AppLogger.LogInformation("Both passwords are ok");
@@ -146,6 +146,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 
 			// Both connections are tried before returning, so one submit checks both accounts.
 			if (errors.Count > 0) { 
+				ViewData["Errors"] = errors.ToArray();
 				return AskSqlPasswords();
 			}
 
@@ -161,11 +162,13 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 			catch (CredentialAdminSecretSetFailedException)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("HibasSecretSqlUserPasswordDetailed");
+				ViewData["Errors"] = new string?[] { errorMessage };
 				return AskSqlPasswords();
 			}
 			catch (OwnerAppNotStartedException ex)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("NincsElinditvaAppformacoreInit");
+				ViewData["Errors"] = new string?[] { errorMessage };
 				return AskSqlPasswords();
 			}
 
