@@ -88,7 +88,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				sqlOptions.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			ApplicationDbUserContext _userDbContext = new ApplicationDbUserContext(_optionsBuilder.Options);
+			using ApplicationDbUserContext _userDbContext = new ApplicationDbUserContext(_optionsBuilder.Options);
 			return _userDbContext.Database.CanConnect();
 		}
 

@@ -65,7 +65,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				errorNumbersToAdd: null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			var _db = new ApplicationDbContext(optionsBuilder.Options);
+			using var _db = new ApplicationDbContext(optionsBuilder.Options);
 			try
 			{
 				return _db.Database.CanConnect();
@@ -215,7 +215,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				sqlOptions.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			var _db1 = new ApplicationDbContext(_optionsForDelete.Options, true);
+			using var _db1 = new ApplicationDbContext(_optionsForDelete.Options, true);
 			// The drop script is optional and skipped when the setting is empty or absent.
 			if (!string.IsNullOrEmpty(dropSecretSql))
 			{
@@ -230,7 +230,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				// No retry strategy here, so a failing migration surfaces at once.
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			var _db = new ApplicationDbContext(_optionsForCreate.Options, true);
+			using var _db = new ApplicationDbContext(_optionsForCreate.Options, true);
 			// Migration runs as the secret user, so that account needs rights to create the
 			// schema.
 			_db.Database.Migrate();
