@@ -79,17 +79,17 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 		/// </summary>
 		protected bool IsDatabaseReadyForInit()
 		{
-			string? _connetionString = _configuration.GetConnectionString("ConnectionStrings:AdminSecret");
-			var _optionsBuilder = new DbContextOptionsBuilder<ApplicationDbUserContext>();
-			_optionsBuilder.UseSqlServer(_connetionString, sqlServerOptionsAction: sqlOptions =>
+			string? connectionString = _configuration.GetConnectionString("ConnectionStrings:AdminSecret");
+			var optionsBuilder = new DbContextOptionsBuilder<ApplicationDbUserContext>();
+			optionsBuilder.UseSqlServer(connectionString, sqlServerOptionsAction: sqlOptions =>
 			{
 				// Up to 5 retries with at most 10 seconds between them, so an unreachable server
 				// can hold the request for a while.
 				sqlOptions.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			using ApplicationDbUserContext _userDbContext = new ApplicationDbUserContext(_optionsBuilder.Options);
-			return _userDbContext.Database.CanConnect();
+			using ApplicationDbUserContext userDbContext = new ApplicationDbUserContext(optionsBuilder.Options);
+			return userDbContext.Database.CanConnect();
 		}
 
 		public ApplicationStartUpControllerBase(IConfiguration configuration,IAuthService authService,IPasswordService passwordService, IResouceService resourceService, IHttpContextAccessor httpContextAccessor, IGeneratorService generatorService)

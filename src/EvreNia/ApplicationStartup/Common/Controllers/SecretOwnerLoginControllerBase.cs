@@ -73,11 +73,11 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 		protected IActionResult AskInitializaSqlUserPassword([FromBody] EvreNia.Ldap.Models.AppAdminLoginModel postValue=null)
 		{
 			string? sqlUserName = this._configuration.GetConnectionString("ConnectionStrings:AdminSecretName");
-			if (this.HttpContext.Features.Get<IHttpBodyControlFeature>() is IHttpBodyControlFeature BodyCtlFeature)
+			if (this.HttpContext.Features.Get<IHttpBodyControlFeature>() is IHttpBodyControlFeature bodyControlFeature)
 			{
 				// Lets code in this request do synchronous body I/O, which Kestrel blocks by
 				// default.
-				BodyCtlFeature.AllowSynchronousIO = true;
+				bodyControlFeature.AllowSynchronousIO = true;
 			}
 			try
 			{

@@ -26,26 +26,26 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 		{
 			get
 			{
-				var r = new SqlInitViewModel();
-				r.Title = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_Passwords_Title");
-				r.Description = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_Passwords_Description");
-				r.Action = "/SqlSecretOwnerLogin/SqlInit";
+				var viewModel = new SqlInitViewModel();
+				viewModel.Title = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_Passwords_Title");
+				viewModel.Description = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_Passwords_Description");
+				viewModel.Action = "/SqlSecretOwnerLogin/SqlInit";
 
-				r.Users.Add(new SqlInitViewModelUser()
+				viewModel.Users.Add(new SqlInitViewModelUser()
 				{
 					CredentialName = this._generatorService.AdminSqlUserCredentialName(),
 					UserName= this._generatorService.AdminSqlUserName(), 
 					UserType ="admin",
 				});
 
-				r.Users.Add(new SqlInitViewModelUser()
+				viewModel.Users.Add(new SqlInitViewModelUser()
 				{
 					CredentialName = this._generatorService.SecretSqlUserCredentialName(),
 					UserName = this._generatorService.SecretSqlUserName(),
 					UserType = "secret",
 				});
 
-				return r;
+				return viewModel;
 			}
 		}
 		/// <summary>
@@ -65,10 +65,10 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				errorNumbersToAdd: null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			using var _db = new ApplicationDbContext(optionsBuilder.Options);
+			using var db = new ApplicationDbContext(optionsBuilder.Options);
 			try
 			{
-				return _db.Database.CanConnect();
+				return db.Database.CanConnect();
 			}
 			catch (InvalidOperationException)
 			{
@@ -202,39 +202,39 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				LoginErrorMessage = null
 			});
 
-			var config = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(connectionStringSecret);
-			config.MaxPoolSize = 5;
+			var connectionStringBuilder = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(connectionStringSecret);
+			connectionStringBuilder.MaxPoolSize = 5;
 			// Pooling is off so each context opens and closes its own connection; the pool sizes
 			// then have no effect.
-			config.Pooling = false;
-			config.MinPoolSize = 0;
+			connectionStringBuilder.Pooling = false;
+			connectionStringBuilder.MinPoolSize = 0;
 			string? dropSecretSql= this._configuration.GetConnectionString("ConnectionStrings:DropSecretUserSql");
-			var _optionsForDelete = new DbContextOptionsBuilder<ApplicationDbContext>();
-			_optionsForDelete.UseSqlServer(config.ConnectionString, sqlServerOptionsAction: sqlOptions =>
+			var optionsForDelete = new DbContextOptionsBuilder<ApplicationDbContext>();
+			optionsForDelete.UseSqlServer(connectionStringBuilder.ConnectionString, sqlServerOptionsAction: sqlOptions =>
 			{
 				sqlOptions.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			using var _db1 = new ApplicationDbContext(_optionsForDelete.Options, true);
+			using var dbForDelete = new ApplicationDbContext(optionsForDelete.Options, true);
 			// The drop script is optional and skipped when the setting is empty or absent.
 			if (!string.IsNullOrEmpty(dropSecretSql))
 			{
-				_db1.Database.ExecuteSqlRaw(dropSecretSql);
+				dbForDelete.Database.ExecuteSqlRaw(dropSecretSql);
 			}
 			// The connection is closed before the migrating context opens a new one.
-			_db1.Database.CloseConnection();
+			dbForDelete.Database.CloseConnection();
 
-			var _optionsForCreate = new DbContextOptionsBuilder<ApplicationDbContext>();
-			_optionsForCreate.UseSqlServer(config.ConnectionString, sqlServerOptionsAction: sqlOptions =>
+			var optionsForCreate = new DbContextOptionsBuilder<ApplicationDbContext>();
+			optionsForCreate.UseSqlServer(connectionStringBuilder.ConnectionString, sqlServerOptionsAction: sqlOptions =>
 			{
 				// No retry strategy here, so a failing migration surfaces at once.
 				sqlOptions.UseCompatibilityLevel(140);
 			});
-			using var _db = new ApplicationDbContext(_optionsForCreate.Options, true);
+			using var dbForCreate = new ApplicationDbContext(optionsForCreate.Options, true);
 			// Migration runs as the secret user, so that account needs rights to create the
 			// schema.
-			_db.Database.Migrate();
-			_db.Database.CloseConnection();	
+			dbForCreate.Database.Migrate();
+			dbForCreate.Database.CloseConnection();	
 
 			
 			

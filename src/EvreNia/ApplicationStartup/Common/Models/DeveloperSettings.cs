@@ -16,11 +16,11 @@ namespace EvreNia.ApplicationStartup.Common.Models
         {
             if (env.IsDevelopment())
             {
-                var section1 = configuration.GetSection("DeveloperSettings");
-                if (section1.Exists())
+                var section = configuration.GetSection("DeveloperSettings");
+                if (section.Exists())
                 {
                     DeveloperSettings developerSettings = new();
-                    section1.Bind(developerSettings);
+                    section.Bind(developerSettings);
                     return developerSettings;
                 }
             }      
