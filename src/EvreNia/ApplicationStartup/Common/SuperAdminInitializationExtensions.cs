@@ -38,7 +38,7 @@ namespace EvreNia.ApplicationStartup.Common
                 string viewPath = string.Empty;
 
 
-                string superAdminPassword = context.Request.Form["superAdminPassword"].ToString().Trim() ?? string.Empty;
+                string superAdminPassword = context.Request.Form["superAdminPassword"].ToString().Trim();
                 var superAdminInitializerService = context.RequestServices.GetRequiredService<ISuperAdminInitializerService>();
 
                 var (isValidPassword, validationErrors) = await superAdminInitializerService.ValidatePasswordAsync(superAdminPassword);

@@ -30,13 +30,11 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 		/// </summary>
 		protected IActionResult WelcomeInit(string[]? errors = null)
 		{
-			string title = (string)this._resourceService.GetStaticResource("ApplicationStartUpInitialization_Title");
-			ViewData["Title"] = title;
+			ViewData["Title"] = this._resourceService.GetStaticResource("ApplicationStartUpInitialization_Title");
 			ViewData["Errors"] = errors;
 			// The description is rendered with Html.Raw in the view, so this resource may carry
 			// markup.
-			string _html = (string)_resourceService.GetStaticResource("ApplicationStartUpInitialization_Description");
-			ViewData["Description"] = _html;
+			ViewData["Description"] = _resourceService.GetStaticResource("ApplicationStartUpInitialization_Description");
 
 			return View("~/Views/ApplicationStartupHome/appinitializationinprogress.cshtml");
 		}
@@ -45,8 +43,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 			// The views cast Errors to string[] and read Length, so an empty array is stored
 			// rather than null.
 			ViewData["Errors"] = errorMessage == null ? new string[] { } : new string[] { errorMessage };
-			string title = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SecretAdminPassword_Title");
-			ViewData["Title"] = title;
+			ViewData["Title"] = this._resourceService.GetStaticResource("IdentitySecretCA_SecretAdminPassword_Title");
 			// The form posts to this fixed path whichever controller rendered the page.
 			ViewData["Action"] = "/ApplicationStartup/AskPassword";
 			ViewData["Description"] = _resourceService.GetStaticResource("IdentitySecretCA_SecretAdminPassword_Description");
@@ -56,8 +53,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 		protected IActionResult AskSqlUserPasswordInit(string? errorMessage = null)
 		{
 			ViewData["Errors"] = errorMessage == null ? new string[] { } : new string[] { errorMessage };
-			string title = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlUserSqlgUserPassword_Title");
-			ViewData["Title"] = title;
+			ViewData["Title"] = this._resourceService.GetStaticResource("IdentitySecretCA_SqlUserSqlgUserPassword_Title");
 			ViewData["Action"] = "/ApplicationStartup/AskSqlUserPassword";
 			ViewData["Description"] = _resourceService.GetStaticResource("IdentitySecretCA_SqlUserSqlgUserPassword_Description");
 
@@ -66,8 +62,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 
 		protected IActionResult SqlPasswordInit()
 		{
-			string title = (string)this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_User_Passwords_Title");
-			ViewData["Title"] = title;
+			ViewData["Title"] = this._resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_User_Passwords_Title");
 			ViewData["Description"] = _resourceService.GetStaticResource("IdentitySecretCA_SqlInitialization_User_Passwords_Description");
 			ViewData["HomeUrl"] = "/";
 			

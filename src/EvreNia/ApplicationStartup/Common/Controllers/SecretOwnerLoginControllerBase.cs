@@ -39,7 +39,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				// /ApplicationStartup/AskPassword.
 				return base.AskPasswordInit(errorMessage);
 			}
-			catch (OwnerAppNotStartedException ex)
+			catch (OwnerAppNotStartedException)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("NincsElinditvaAppformacoreInit");
 				return base.AskPasswordInit(errorMessage);
@@ -61,7 +61,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("HibasSecretSqlUserPasswordDetailed");
 				return base.AskSqlUserPasswordInit(errorMessage);
 			}
-			catch (OwnerAppNotStartedException ex)
+			catch (OwnerAppNotStartedException)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("NincsElinditvaAppformacoreInit");
 				return base.AskPasswordInit(errorMessage);

@@ -165,7 +165,7 @@ namespace EvreNia.ApplicationStartup.Common.Controllers
 				ViewData["Errors"] = new string?[] { errorMessage };
 				return AskSqlPasswords();
 			}
-			catch (OwnerAppNotStartedException ex)
+			catch (OwnerAppNotStartedException)
 			{
 				string? errorMessage = (string?)this._resourceService.GetStaticResource("NincsElinditvaAppformacoreInit");
 				ViewData["Errors"] = new string?[] { errorMessage };
